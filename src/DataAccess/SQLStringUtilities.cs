@@ -1,0 +1,4 @@
+using DomainModel.Core.Context;
+
+namespace DomainModel.Core.DataAccess {
+}
