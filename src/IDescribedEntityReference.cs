@@ -1,7 +1,5 @@
 using BLToolkit.Reflection;
 using BLToolkit.EditableObjects;
-using BLToolkit.Common;
-using BLToolkit.ComponentModel.Design;
 
 namespace DomainModel.Core
 {

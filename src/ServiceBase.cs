@@ -5,7 +5,6 @@ using BLToolkit.Reflection;
 using BLToolkit.Aspects;
 
 using DomainModel.Core.DataAccess;
-using DomainModel.Core.EditableObjects;
 
 namespace DomainModel.Core
 {

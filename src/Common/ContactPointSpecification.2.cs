@@ -2,7 +2,7 @@ using System;
 
 namespace DomainModel.Core.Common {
   [Serializable]
-  public class ContactPointSpecification {
+  public partial class ContactPointSpecification {
     /// <summary>
     /// Delivery lookups in order of preference: mobile, primary and work phone, then an email of
     /// any role.

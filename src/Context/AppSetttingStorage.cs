@@ -2,7 +2,6 @@ using System;
 using System.Security;
 using System.Security.Cryptography;
 using System.Linq.Expressions;
-using DomainModel.Core.DataContext;
 using BLToolkit.Mapping;
 using System.Runtime.CompilerServices;
 

@@ -4,7 +4,6 @@ using System.Threading;
 using DomainModel.Core.Common;
 
 using BLToolkit.Data;
-using BLToolkit.Configuration;
 using BLToolkit.EditableObjects;
 using System.Security;
 

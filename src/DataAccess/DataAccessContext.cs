@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using BLToolkit.Data;
 using System.Data;
 using DomainModel.Core.Context;
-using DomainModel.Core.Common.Entities.Setup;
 using System.Reflection;
 
 namespace DomainModel.Core.DataAccess

@@ -4,7 +4,6 @@ using BLToolkit.DataAccess;
 
 using DomainModel.Core;
 using DomainModel.Core.Context;
-using DomainModel.Core.Reflection;
 
 namespace DomainModel.Core.DataAccess
 {

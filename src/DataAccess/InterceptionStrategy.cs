@@ -5,7 +5,6 @@ using BLToolkit.DataAccess;
 
 using DomainModel.Core.Context;
 using DomainModel.Core.Diagnostics;
-using DomainModel.Core.Reflection;
 
 namespace DomainModel.Core.DataAccess
 {

@@ -14,12 +14,11 @@ namespace DomainModel.Core.DataAccess
     using BLToolkit.EditableObjects;
     using BLToolkit.Mapping;
     using BLToolkit.Reflection;
-    using BLToolkit.Reflection.Extension;
 
-    using DomainModel.Core;
-    using DomainModel.Core.Context;
-    using DomainModel.Core.Diagnostics;
-    using DomainModel.Core.Searching;
+    using global::DomainModel.Core;
+    using global::DomainModel.Core.Context;
+    using global::DomainModel.Core.Diagnostics;
+    using global::DomainModel.Core.Searching;
 
     public abstract class PagedSearchProvider<T>
         : PagedSearchProvider

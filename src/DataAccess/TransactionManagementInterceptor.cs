@@ -4,7 +4,7 @@ namespace DomainModel.Core.DataAccess
 {
 	using System.Diagnostics;
 	using BLToolkit.Aspects;
-	using DomainModel.Core.Diagnostics;
+	using global::DomainModel.Core.Diagnostics;
 
     public sealed class TransactionManagementInterceptor : IInterceptor
 	{

@@ -8,7 +8,6 @@ using BLToolkit.DataAccess;
 
 using DomainModel.Core.Context;
 using DomainModel.Core.Diagnostics;
-using DomainModel.Core.Util;
 
 namespace DomainModel.Core.DataAccess
 {

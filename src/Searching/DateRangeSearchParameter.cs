@@ -3,8 +3,8 @@ namespace DomainModel.Core.Searching
 	using System;
 	using System.Text;
 
-    using DomainModel.Core;
-    using DomainModel.Core.Context;
+    using global::DomainModel.Core;
+    using global::DomainModel.Core.Context;
 
     /// <summary>
     /// Search parameter for a date range.

@@ -2,8 +2,8 @@ namespace DomainModel.Core.Searching
 {
 	using System;
 
-    using DomainModel.Core;
-    using DomainModel.Core.Context;
+    using global::DomainModel.Core;
+    using global::DomainModel.Core.Context;
 
     /// <summary>
     /// Search parameter for an effective on datetime range.

@@ -3,7 +3,7 @@ namespace DomainModel.Core.Searching
 	using System;
 	using System.Text;
 
-    using DomainModel.Core;
+    using global::DomainModel.Core;
 
     /// <summary>
     /// Search parameter for searching on an entity's IsActive flag.

@@ -3,12 +3,11 @@ namespace DomainModel.Core.Searching
     using System;
     using System.ComponentModel;
 
-    using DomainModel.Core;
+    using global::DomainModel.Core;
 
     using BLToolkit.EditableObjects;
     using BLToolkit.Mapping;
     using BLToolkit.Reflection;
-    using BLToolkit.ComponentModel;
 
     /// <summary>
     /// Represents a light weight domain entity suitable for searches.

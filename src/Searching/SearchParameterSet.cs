@@ -4,7 +4,7 @@ namespace DomainModel.Core.Searching
 	using System.Collections.Generic;
 	using System.Text;
 
-    using DomainModel.Core;
+    using global::DomainModel.Core;
 
     /// <summary>
     /// Set of search conditions.

@@ -3,8 +3,8 @@ namespace DomainModel.Core.Searching
     using System.Collections;
     using System.Collections.Generic;
 
-    using DomainModel.Core;
-    using DomainModel.Core.DTOs;
+    using global::DomainModel.Core;
+    using global::DomainModel.Core.DTOs;
 
     using BLToolkit.EditableObjects;
 	

@@ -4,7 +4,6 @@ using BLToolkit.EditableObjects;
 using DomainModel.Core.Common;
 using DomainModel.Core.DataAccess;
 using DomainModel.Core.Exceptions;
-using DomainModel.Core.Resources;
 
 namespace DomainModel.Core.Searching
 {

@@ -2,7 +2,7 @@ namespace DomainModel.Core.Searching
 {
 	using System;
 
-    using DomainModel.Core;
+    using global::DomainModel.Core;
 
     /// <summary>
     /// Search parameter for searching on a class derived from an abstract class.
