@@ -27,7 +27,7 @@ namespace DomainModel.Core
 	public abstract class ServiceModel : IDisposable, ISupportsKey
 	{
 		/// <summary>
-		/// This is assigned a fresh Guid per instance, but ID does not return it.
+		/// This is assigned a fresh Guid per instance and returned by ID.
 		/// </summary>
 		private Key m_id;
 		private DomainModel m_model;
@@ -126,7 +126,7 @@ namespace DomainModel.Core
 		#region ISupportsKey Members
 
 		/// <inheritdoc />
-		public Key ID { get { throw new Exception("The method or operation is not implemented."); } }
+		public Key ID { get { return m_id; } }
 
 		#endregion
 	}

@@ -174,6 +174,7 @@ namespace DomainModel.Core.Context
 					case "DATABASE":
 						dbName = nameValue[1];
 						break;
+					case "USER ID":
 					case "UID":
 						uid = nameValue[1];
 						break;

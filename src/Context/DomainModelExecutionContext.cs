@@ -223,7 +223,8 @@ namespace DomainModel.Core.Context
 		/// <returns>The value of the application setting.</returns>
 		public virtual string GetAppSetting(AppSettingType setting, string defaultValue)
 		{
-			return null;
+			string value = GetAppSetting(setting);
+			return string.IsNullOrEmpty(value) ? defaultValue : value;
 		}
 
 		#region ISupportsID Members

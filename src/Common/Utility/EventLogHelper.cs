@@ -221,8 +221,7 @@ namespace DomainModel.Core.Common.Utility
 
 		public static void TraceValue(TraceLevel level, string valueName, object value)
 		{
-			// The level argument is ignored, and the value is always traced at Verbose.
-			TraceMessage(String.Format("{0} = {1}", valueName, value));
+			TraceMessage(level, String.Format("{0} = {1}", valueName, value));
 		}
 
 		#endregion
@@ -233,6 +232,7 @@ namespace DomainModel.Core.Common.Utility
 		{
 			foreach (string k in dict.Keys)
 			{
+				TraceValue(k, dict[k]);
 			}
 		}
 

@@ -130,6 +130,8 @@ namespace DomainModel.Core.Common.Utility
             {
                 if (this.NodeType == XmlNodeType.Element)
                 {
+                    bool isEmptyElement = this.IsEmptyElement;
+                    m_nestedNames.Push(this.Name);
                     //run the 'full' observations
                     if (m_fullObservers.Count > 0)
                     {
@@ -151,6 +153,12 @@ namespace DomainModel.Core.Common.Utility
                             observer(this);
                         }
                     }
+                    if (isEmptyElement)
+                        m_nestedNames.Pop();
+                }
+                else if (this.NodeType == XmlNodeType.EndElement)
+                {
+                    m_nestedNames.Pop();
                 }
             }
 
@@ -167,8 +175,8 @@ namespace DomainModel.Core.Common.Utility
                 StringBuilder path = new StringBuilder();
                 string[] strings = m_nestedNames.ToArray();
                 // ToArray on a stack returns the top element first, so walking backwards gives a
-                // root-first path joined with backslashes. Nothing shown pushes names, so the path
-                // is empty.
+                // root-first path joined with backslashes. Read keeps the names of the open
+                // elements.
                 for (int i = m_nestedNames.Count - 1; i >= 0; i--)
                 {
                     path.AppendFormat("{0}", strings[i]);
