@@ -53,8 +53,9 @@ BEGIN
 END //
 
 -- Builds the page from what the search provider sends. The SQL Server table hint the provider
--- writes is dropped; the preamble (common table expressions) goes before the SELECT. Without an
--- accurate row count, one row more than the page is returned to show that more pages exist.
+-- writes is dropped; the preamble (common table expressions, without the leading ';' that T-SQL
+-- needs) goes before the SELECT. Without an accurate row count, one row more than the page is
+-- returned to show that more pages exist.
 CREATE PROCEDURE sp_Customer_Search(SearchID CHAR(36), AccountID INT, TimeZone VARCHAR(50),
   Columns TEXT, FromWhereClause TEXT, SortClause TEXT, PageLength INT, DesiredPage INT,
   AccurateRowCountNeeded BOOL, Preamble TEXT,
@@ -62,14 +63,15 @@ CREATE PROCEDURE sp_Customer_Search(SearchID CHAR(36), AccountID INT, TimeZone V
 BEGIN
   DECLARE fromWhere TEXT DEFAULT REPLACE(FromWhereClause, ' WITH (NOLOCK)', '');
   DECLARE cols TEXT DEFAULT TRIM(TRAILING ', ' FROM IFNULL(Columns, ''));
-  SET @dm_search_sql = CONCAT(IFNULL(Preamble, ''), ' SELECT COUNT(*) INTO @dm_search_total FROM ', fromWhere);
+  DECLARE pre TEXT DEFAULT TRIM(LEADING ';' FROM IFNULL(Preamble, ''));
+  SET @dm_search_sql = CONCAT(pre, ' SELECT COUNT(*) INTO @dm_search_total FROM ', fromWhere);
   PREPARE countStatement FROM @dm_search_sql;
   EXECUTE countStatement;
   DEALLOCATE PREPARE countStatement;
   SET TotalRows = @dm_search_total;
   SET TotalPages = IF(IFNULL(PageLength, 0) = 0, 1, CEIL(@dm_search_total / PageLength));
   SET MorePagesExist = IFNULL(PageLength, 0) > 0 AND (DesiredPage + 1) * PageLength < @dm_search_total;
-  SET @dm_search_sql = CONCAT(IFNULL(Preamble, ''), ' SELECT Customer.*', IF(cols = '', '', CONCAT(', ', cols)),
+  SET @dm_search_sql = CONCAT(pre, ' SELECT Customer.*', IF(cols = '', '', CONCAT(', ', cols)),
     ' FROM ', fromWhere,
     IF(IFNULL(SortClause, '') = '', '', CONCAT(' ORDER BY ', SortClause)),
     IF(IFNULL(PageLength, 0) = 0, '', CONCAT(' LIMIT ', DesiredPage * PageLength, ', ', PageLength + IF(AccurateRowCountNeeded, 0, 1))));
