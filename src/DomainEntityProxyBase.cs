@@ -149,15 +149,17 @@ namespace DomainModel.Core
 
 		public override void AcceptChanges()
 		{
-			// The key's own change state is kept apart from the base object and must be accepted
-			// or rejected together with it.
+			// The key's own change state, and the entity loaded for it, are kept apart from the base
+			// object and must be accepted or rejected together with it.
 			m_id.AcceptChanges();
+			m_entity.AcceptChanges();
 			base.AcceptChanges();
 		}
 
 		public override void RejectChanges()
 		{
 			m_id.RejectChanges();
+			m_entity.RejectChanges();
 			base.RejectChanges();
 		}
 
