@@ -33,6 +33,9 @@ namespace DomainModel.Core.Tests
 
         protected CustomerManager Manager { get { return Model.GetManager<CustomerManager>(); } }
 
+        /// <summary>Runs the call inside an intercepted service call, as a service method would.</summary>
+        protected T InService<T>(Func<T> call) { return Services.GetService<RunService>().Run(call); }
+
         protected static object Sql(string sql)
         {
             using (var connection = new MySqlConnection(global::DomainModel.Core.Context.Database.Parse(Environment.GetEnvironmentVariable("DOMAINMODEL_DB")).CreateConnectionString()))
@@ -40,6 +43,13 @@ namespace DomainModel.Core.Tests
                 connection.Open();
                 return new MySqlCommand(sql, connection).ExecuteScalar();
             }
+        }
+
+        public class RunService : ServiceBase
+        {
+            protected RunService(BLToolkit.Reflection.InitContext ctx) : base(ctx) { }
+
+            public virtual T Run<T>(Func<T> call) { return call(); }
         }
 
         public void Dispose()
