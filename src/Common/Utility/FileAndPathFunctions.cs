@@ -32,7 +32,7 @@ namespace DomainModel.Core.Common.Utility
             {
                 exeAssembly = Assembly.GetExecutingAssembly();
                 var path = exeAssembly.CodeBase;
-                path = path.Replace("file:///", string.Empty);
+                path = new Uri(path).LocalPath;
                 path = path.Replace("/", "\\");
                 path = path.Substring(0, path.LastIndexOf("\\"));
                 return path.EndsWith("\\") ? path : string.Format("{0}\\", path);
