@@ -157,9 +157,9 @@ namespace Example
 
     public class ExamplePrincipal : ExecutionPrincipal
     {
-        private readonly ExampleIdentity m_identity;
+        private readonly ExecutionIdentity m_identity;
 
-        public ExamplePrincipal(ExampleIdentity identity) { m_identity = identity; }
+        public ExamplePrincipal(ExecutionIdentity identity) { m_identity = identity; }
 
         protected override ExecutionIdentity ExecutionIdentity { get { return m_identity; } }
     }
