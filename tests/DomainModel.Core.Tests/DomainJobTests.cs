@@ -123,6 +123,7 @@ namespace DomainModel.Core.Tests
             Assert.NotSame(seen[0], seen[2]);
             Assert.Same(seen[0], seen[3]);
             Assert.Null(DataAccessContext.Current);
+            Assert.IsType<Guid>(Services.ID.Value);
         }
 
         [Fact]
