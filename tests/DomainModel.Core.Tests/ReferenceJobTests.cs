@@ -61,6 +61,15 @@ namespace DomainModel.Core.Tests
             Assert.Same(ann, proxy.Value);
             Assert.Equal(1, calls);
 
+            var described = new DescribedDomainEntityProxy<NamedCustomer> { Description = "kept" };
+            var named = (NamedCustomer)TypeAccessor.CreateInstanceEx(typeof(NamedCustomer), Core.DomainModel.CreateInitContext(Model));
+            named.Name = "Named";
+            described.RegisterHandler(p => named);
+            described.ID = new Key(5);
+            Assert.Equal("kept", described.Description);
+            Assert.Same(named, described.Value);
+            Assert.Equal("Named", described.Description);
+
             var empty = new DomainEntityProxy<Customer>();
             Assert.False(empty.HasValue);
             Assert.Null(empty.Value);
@@ -172,6 +181,13 @@ namespace DomainModel.Core.Tests
                 item.AcceptChanges();
                 return item;
             }
+        }
+
+        public abstract class NamedCustomer : Customer, IDescriptionSource
+        {
+            protected NamedCustomer(InitContext ctx) : base(ctx) { }
+
+            public string Description { get { return Name; } }
         }
 
         public class ItemList : EditableListProxy<Item> { }
