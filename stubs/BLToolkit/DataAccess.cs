@@ -153,27 +153,7 @@ namespace BLToolkit.DataAccess
                 return parameter;
             }).ToArray();
             db.SetCommand(CommandType.StoredProcedure, spName, ProcessStandardParameters(parameters));
-            foreach (var row in db.ExecuteList(reader => new DataReaderMapperCopy(reader)))
-                Map.SourceToExistingObject(row, entity);
-        }
-
-        /// <summary>A returned row, read before the reader moves on.</summary>
-        private sealed class DataReaderMapperCopy : IMapDataSource
-        {
-            private readonly string[] m_names;
-            private readonly object[] m_values;
-
-            public DataReaderMapperCopy(IDataReader reader)
-            {
-                m_names = Enumerable.Range(0, reader.FieldCount).Select(reader.GetName).ToArray();
-                m_values = Enumerable.Range(0, reader.FieldCount).Select(reader.GetValue).ToArray();
-            }
-
-            public int Count { get { return m_names.Length; } }
-
-            public string GetName(int index) { return m_names[index]; }
-
-            public object GetValue(int index) { return m_values[index]; }
+            db.ExecuteList(reader => { Map.SourceToExistingObject(new DataReaderMapper(reader), entity); return entity; });
         }
     }
 }
