@@ -18,6 +18,7 @@ namespace DomainModel.Core.Common {
     /// </summary>
     public ContactPointSpecification(ContactPointRole? rol = null, ContactPointType? primary = null) {
       Role = rol; Primary = primary;
+      if (primary.HasValue) Type = primary.Value;
     }
     public ContactPointRole? Role { get; set; }
     public ContactPointType? Primary { get; set; }

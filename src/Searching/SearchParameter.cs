@@ -119,7 +119,8 @@ namespace DomainModel.Core.Searching
 		}
 
 		/// <summary>
-		/// {0} is the field and {1} the value, quoted where the value is text, a date, a Guid or a char.
+		/// {0} is the field and {1} the value, quoted where the value (a Key's own value) is text, a date,
+		/// a Guid or a char.
 		/// </summary>
 		protected virtual string GetWhereFormat()
 		{
@@ -155,6 +156,12 @@ namespace DomainModel.Core.Searching
 			get
 			{
 				Type type = ParameterType;
+				if (type == typeof(Key))
+				{
+					Key key = ValueObject as Key ?? (ValueObject as IEnumerable<Key> ?? new Key[0]).FirstOrDefault();
+					if (key != null && key.Value != null)
+						type = key.Value.GetType();
+				}
 				return type == typeof(string) || type == typeof(DateTime) || type == typeof(Guid) || type == typeof(char);
 			}
 		}

@@ -209,6 +209,8 @@ namespace BLToolkit.EditableObjects
             m_original = new List<T>(this);
             m_new.Clear();
             m_deleted.Clear();
+            foreach (EditableObject item in this.OfType<EditableObject>())
+                item.AcceptChanges();
         }
 
         public virtual void RejectChanges()
@@ -218,6 +220,8 @@ namespace BLToolkit.EditableObjects
                 Items.Add(item);
             m_new.Clear();
             m_deleted.Clear();
+            foreach (EditableObject item in this.OfType<EditableObject>())
+                item.RejectChanges();
         }
 
         protected IList<T> OriginalItems { get { return m_original; } }

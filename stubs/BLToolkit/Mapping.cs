@@ -78,7 +78,7 @@ namespace BLToolkit.Mapping
 
         public string GetName(int index) { return m_reader.GetName(index); }
 
-        public object GetValue(int index) { return m_reader.GetValue(index); }
+        public object GetValue(int index) { return m_reader.IsDBNull(index) ? null : m_reader.GetValue(index); }
     }
 
     public class DataRowMapper : IMapDataSource
@@ -91,7 +91,7 @@ namespace BLToolkit.Mapping
 
         public string GetName(int index) { return m_row.Table.Columns[index].ColumnName; }
 
-        public object GetValue(int index) { return m_row[index]; }
+        public object GetValue(int index) { return m_row.IsNull(index) ? null : m_row[index]; }
     }
 
     public class MapResultSet

@@ -128,7 +128,7 @@ namespace BLToolkit.Reflection
                 }
                 PropertyInfo property = GetProperty(method);
                 if (property == null)
-                    invocation.ReturnValue = GetDefaultValue(method.ReturnType);
+                    throw new NotSupportedException(string.Format("{0}.{1} is abstract and not a property accessor.", method.DeclaringType.Name, method.Name));
                 else if (method.ReturnType == typeof(void))
                     Set(invocation.Proxy, property.Name, property.PropertyType, invocation.Arguments[0]);
                 else

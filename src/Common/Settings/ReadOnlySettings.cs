@@ -35,8 +35,12 @@ namespace DomainModel.Core.Common.Settings {
             return setting == null ? defaultValue : setting.InnerText;
         }
 
+        /// <summary>
+        /// Gives the same name when applied again, as the settings manager escapes a name more
+        /// than once on the way to the file.
+        /// </summary>
         protected static string EscapeName(string name) {
-            return XmlConvert.EncodeLocalName(name);
+            return XmlConvert.EncodeLocalName(XmlConvert.DecodeName(name));
         }
 
         protected string GetSettingsDocumentPath() {

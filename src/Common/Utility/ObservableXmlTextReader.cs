@@ -21,6 +21,11 @@ namespace DomainModel.Core.Common.Utility
         private Stack<string> m_nestedNames = new Stack<string>();
 
         /// <summary>
+        /// the last element read was empty: its name leaves the path at the next Read
+        /// </summary>
+        private bool m_popEmptyElement;
+
+        /// <summary>
         /// keep a Dictionary of all of the items that need to be
         /// called by node name
         /// </summary>
@@ -124,6 +129,11 @@ namespace DomainModel.Core.Common.Utility
             // Observers run inside Read, once per start element, after the reader is positioned on
             // that element. An observer that advances the reader changes what the caller sees
             // next.
+            if (m_popEmptyElement)
+            {
+                m_nestedNames.Pop();
+                m_popEmptyElement = false;
+            }
             bool result = base.Read();
 
             if (result)
@@ -153,8 +163,7 @@ namespace DomainModel.Core.Common.Utility
                             observer(this);
                         }
                     }
-                    if (isEmptyElement)
-                        m_nestedNames.Pop();
+                    m_popEmptyElement = isEmptyElement;
                 }
                 else if (this.NodeType == XmlNodeType.EndElement)
                 {
@@ -176,7 +185,7 @@ namespace DomainModel.Core.Common.Utility
                 string[] strings = m_nestedNames.ToArray();
                 // ToArray on a stack returns the top element first, so walking backwards gives a
                 // root-first path joined with backslashes. Read keeps the names of the open
-                // elements.
+                // elements, and of an empty element until the next Read.
                 for (int i = m_nestedNames.Count - 1; i >= 0; i--)
                 {
                     path.AppendFormat("{0}", strings[i]);
