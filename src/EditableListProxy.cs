@@ -72,7 +72,13 @@ namespace DomainModel.Core
 			{
 				if (m_list == null)
 				{
-					m_list = CreateEditableList();
+					// As after a load, the forwarding is attached once the given items are in.
+					EditableList<T> list = CreateEditableList();
+					list.AddRange(c);
+					list.BeforeItemAdded += new CollectionModifiedEventHandler(list_BeforeItemAdded);
+					list.OnCollectionModified += new CollectionModifiedEventHandler(list_OnCollectionModified);
+					m_list = list;
+					return;
 				}
 			}
 			List.AddRange(c);

@@ -82,8 +82,8 @@ namespace DomainModel.Core
 				foreach (System.Reflection.Assembly assem in System.AppDomain.CurrentDomain.GetAssemblies())
 					if (assem.GetName().Name == "RENBEBEX.DomainModel" || assem.FullName.StartsWith("RENBEBEX.ZenleZa.Presentation"))
 						foreach (Type type in assem.GetTypes())
-							// Ignore abstract types and types which do not derive from the base class
-							if (!type.IsAbstract && type.IsSubclassOf(typeof(CatalogItemT)))
+							// Ignore abstract types and types which do not derive from the base class or implement the interface
+							if (!type.IsAbstract && (type.IsSubclassOf(typeof(CatalogItemT)) || typeof(CatalogItemT).IsInterface && typeof(CatalogItemT).IsAssignableFrom(type)))
 							{
 								// If the type is an appropriately typed schema element, add it to the dictionary
 								object[] attributes = type.GetCustomAttributes(typeof(CatalogKeyAttributeT), false);

@@ -155,9 +155,8 @@ namespace DomainModel.Core.Context
 			string dbName = null;
 			string uid = null;
 			string pwd = null;
-			// Enlist stays false when the string has no enlist key, unlike the constructor default
-			// of true.
-			bool enlist = false;
+			// With no enlist key the database enlists, as the constructor default does.
+			bool enlist = true;
 			bool trust = false;
 
 			string[] values = connectionString.Split(';');

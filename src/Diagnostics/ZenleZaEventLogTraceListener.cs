@@ -53,9 +53,9 @@ namespace DomainModel.Core.Diagnostics
         public override void WriteLine(String message)
         {
             
-            // Messages containing "Error was:" are logged as errors and written directly rather
+            // Messages containing "Error was" are logged as errors and written directly rather
             // than through Write, so they keep the Error type.
-            if (message.Contains("Error was:"))
+            if (message.Contains("Error was"))
             {
                 m_eventLog.WriteEntry(message + Environment.NewLine, EventLogEntryType.Error);
                 return;

@@ -27,4 +27,11 @@ namespace CatalogItems
     }
 
     public sealed class ReportCatalog : LazyAttributeCatalog<ReportCatalog, ReportKeyAttribute, Report> { }
+
+    public interface IColorItem { }
+
+    [ReportKey("red")]
+    public sealed class Red : IColorItem { }
+
+    public sealed class ColorCatalog : LazyAttributeCatalog<ColorCatalog, ReportKeyAttribute, IColorItem> { }
 }

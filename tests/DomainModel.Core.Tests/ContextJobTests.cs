@@ -71,6 +71,8 @@ namespace DomainModel.Core.Tests
 
             Assert.Equal("Server=server; database=store; User ID=user;Pwd=secret;Persist Security Info=True;enlist=false", db.CreateConnectionString());
             Assert.Equal(db, Database.Parse(db.CreateConnectionString()));
+            Assert.False(Database.Parse(db.CreateConnectionString()).ShouldEnlist);
+            Assert.True(Database.Parse(new Database("s", "d", "u", "p").CreateConnectionString()).ShouldEnlist);
             Assert.True(Database.Parse(trusted.CreateConnectionString()) == trusted);
             Assert.True(trusted.IsValid);
             Assert.False(new Database("server", "store", "user", "").IsValid);
@@ -103,6 +105,10 @@ namespace DomainModel.Core.Tests
 
             settings.RemoveSetting("Window", "Title");
             Assert.Equal("none", settings.LoadString("Window", "Title", "none"));
+            settings.SaveSetting("My Section", "Last File", "a.txt");
+            Assert.Equal("a.txt", settings.LoadString("My Section", "Last File", "none"));
+            settings.RemoveSetting("My Section", "Last File");
+            Assert.Equal("none", settings.LoadString("My Section", "Last File", "none"));
 
             SettingsManager.SetProfile("other");
             Assert.Equal("other", SettingsManager.ProfileSettings.LoadString("General", "CurrentProfile", null));
@@ -136,6 +142,7 @@ namespace DomainModel.Core.Tests
             Assert.Same(catalog["daily"], catalog["daily"]);
             Assert.IsType<PlainReport>(catalog["plain"]);
             Assert.Throws<InvalidDataException>(() => catalog["weekly"]);
+            Assert.IsType<Red>(Singleton<ColorCatalog>.Instance["red"]);
             var failed = Assert.Throws<TypeInitializationException>(() => Singleton<NoDefaultConstructor>.Instance);
             Assert.IsType<BusinessLogicException>(failed.InnerException);
         }

@@ -113,8 +113,11 @@ namespace DomainModel.Core.Tests
             Assert.True(list.IsDirty);
 
             list.RejectChanges();
-            Assert.Equal(new[] { "a", "B" }, list.Select(i => i.Name));
+            Assert.Equal(new[] { "a", "b" }, list.Select(i => i.Name));
             Assert.Empty(view.NewItems);
+            list[1].Name = "B";
+            list.AcceptChanges();
+            Assert.False(list.IsDirty);
         }
 
         [Fact]
@@ -123,6 +126,9 @@ namespace DomainModel.Core.Tests
             var readOnly = new ReadOnlyItemList();
             readOnly.RegisterHandler(p => Items("a"));
             Assert.Throws<InvalidOperationException>(() => readOnly.Add(Item.Create("b")));
+            var initialized = new ReadOnlyItemList();
+            initialized.InitRange(Items("a"));
+            Assert.Throws<InvalidOperationException>(() => initialized.Add(Item.Create("b")));
 
             var ordered = new OrderedItemList();
             ordered.RegisterHandler(p => Items("b", "a"));
@@ -196,7 +202,7 @@ namespace DomainModel.Core.Tests
 
         public class OrderedItemList : PositionSensitiveEditableListProxy<Item> { }
 
-        public enum Hue { Unspecified, Light, Dark }
+        public enum Hue { Light = 1, Dark = 2, Unspecified = 9 }
 
         public abstract class MappedRow : EditableObject
         {

@@ -39,6 +39,9 @@ namespace DomainModel.Core.Tests
             Assert.Equal("(Customer.Name IS NULL OR Customer.Name = '')", Where(Operator.IsEmpty, "x"));
             Assert.Equal("(Customer.Name IS NOT NULL AND Customer.Name <> '')", Where(Operator.IsNotEmpty, "x"));
             Assert.Equal("Name IN ('a')", Where(Operator.In, "a", new DBField("Name")));
+            Assert.Equal("Customer.ID = '0f8fad5b-d9cb-469f-a165-70867728950e'", Where(Operator.Equal, new BLToolkit.EditableObjects.Key(new Guid("0f8fad5b-d9cb-469f-a165-70867728950e")), new DBField("Customer", "ID")));
+            Assert.Equal("Customer.Name = 'O''Hare'", Where(Operator.Equal, new BLToolkit.EditableObjects.Key("O'Hare")));
+            Assert.Equal("Customer.Name = 4711", Where(Operator.Equal, new BLToolkit.EditableObjects.Key(4711)));
         }
 
         [Fact]
@@ -133,7 +136,7 @@ namespace DomainModel.Core.Tests
             Assert.Equal("State", code.SortTableName);
             Assert.Equal("CodeEntry_Regions", typed.TableName);
             Assert.Equal("CodeEntry_Description DESC", typed.Sort);
-            Assert.Equal("CASE Customer.Hue WHEN 0 THEN 'Unspecified' WHEN 1 THEN 'Light' WHEN 2 THEN 'Dark' END", byEnum.FieldName);
+            Assert.Equal("CASE Customer.Hue WHEN 1 THEN 'Light' WHEN 2 THEN 'Dark' WHEN 9 THEN 'Unspecified' END", byEnum.FieldName);
             Assert.Equal("HueText DESC", byEnum.ReverseSort);
             Assert.True(byEnum.IsCalculated);
             Assert.Equal("CASE Customer.Size WHEN 'S' THEN 'Small' WHEN 'L' THEN 'Large' END", byObject.FieldName);

@@ -90,11 +90,15 @@ namespace DomainModel.Core.Tests
             listener.WriteLine("plain line");
             listener.WriteLine("Save failed. Error was: disk full");
             listener.WriteLine("careful", "Warning");
+            Trace.Listeners.Add(listener);
+            try { DomainModelTrace.WriteLine("{0} {1}", "one"); }
+            finally { Trace.Listeners.Remove(listener); }
 
             EventLogEntry[] entries = new EventLog(log).Entries.Cast<EventLogEntry>().ToArray();
             Assert.Equal(EventLogEntryType.Information, entries.Single(e => e.Message.StartsWith("plain line")).EntryType);
             Assert.Equal(EventLogEntryType.Error, entries.Single(e => e.Message.Contains("disk full")).EntryType);
             Assert.Equal(EventLogEntryType.Warning, entries.Single(e => e.Message == "careful").EntryType);
+            Assert.Equal(EventLogEntryType.Error, entries.Single(e => e.Message.StartsWith("Trace failed.")).EntryType);
         }
 
         [Fact]
@@ -265,6 +269,11 @@ public class Greeter
 
             Assert.Equal(new[] { "a", "b", "c", "b", "d" }, all);
             Assert.Equal(new[] { "a\\b", "a\\b" }, named);
+            var path = new ObservableXmlTextReader(new MemoryStream(Encoding.UTF8.GetBytes("<a><b><c></c><d/></b></a>")));
+            while (path.Read() && path.Name != "c") { }
+            Assert.Equal("a\\b\\c", path.FullPathName);
+            while (path.Read() && path.Name != "d") { }
+            Assert.Equal("a\\b\\d", path.FullPathName);
         }
 
         [Fact]
@@ -311,7 +320,7 @@ public class Greeter
 
             Assert.Equal(new ContactPointRole?[] { ContactPointRole.Mobile, ContactPointRole.Primary, ContactPointRole.Work, null }, list.Select(s => s.Role));
             Assert.Equal(new[] { ContactPointType.Phone, ContactPointType.Phone, ContactPointType.Phone, ContactPointType.Email }, list.Select(s => s.Type).ToArray());
-            Assert.Equal(ContactPointType.Email, list[3].Primary);
+            Assert.Equal(new ContactPointType?[] { ContactPointType.Phone, ContactPointType.Phone, ContactPointType.Phone, ContactPointType.Email }, list.Select(s => s.Primary));
         }
 
         [LookupTableEquivalent("Shades")]
