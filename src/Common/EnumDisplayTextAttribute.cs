@@ -13,9 +13,9 @@ namespace DomainModel.Core.Common {
 				throw new System.ArgumentException(string.Format("Object is not an enumeration", new object[] { }));
 			}
 			else {
-				// GetName returns null for values with no named member, such as combined flags,
-				// and GetField then throws.
-				displayText = Enum.GetName(enumType, enumValue);
+				// A value with no named member, such as combined flags, has no field and is shown
+				// as the enum writes it.
+				displayText = Enum.GetName(enumType, enumValue) ?? enumValue.ToString();
 				FieldInfo fieldInfo = enumType.GetField(displayText);
 				if (fieldInfo != null) {
 					EnumDisplayTextAttribute[] displayTextAttributes = (EnumDisplayTextAttribute[])fieldInfo.GetCustomAttributes(typeof(EnumDisplayTextAttribute), false);

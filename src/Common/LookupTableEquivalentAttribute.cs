@@ -76,8 +76,8 @@ namespace DomainModel.Core.Common {
 			if (!enumType.IsEnum) {
 				return false;
 			}
-			// GetName gives null for unnamed values, which makes GetField throw.
-			string displayText = Enum.GetName(enumType, enumValue);
+			// An unnamed value, such as combined flags, has no field and is not excluded.
+			string displayText = Enum.GetName(enumType, enumValue) ?? enumValue.ToString();
 			System.Reflection.FieldInfo fieldInfo = enumType.GetField(displayText);
 			if (fieldInfo != null) {
 				LookupExcludeAttribute[] lookupExclude = (LookupExcludeAttribute[])fieldInfo.GetCustomAttributes(typeof(LookupExcludeAttribute), false);

@@ -86,9 +86,14 @@ namespace DomainModel.Core.Diagnostics
 
         public override void WriteLine(String message, String category)
         {
-            // The category must name an EventLogEntryType member such as "Warning"; any other text
-            // makes Enum.Parse throw.
-            EventLogEntryType eventEntryType = (EventLogEntryType)Enum.Parse(typeof(EventLogEntryType), category);
+            // A category naming an EventLogEntryType member such as "Warning" gives the entry its
+            // type; any other category is written before the message, as a plain line.
+            EventLogEntryType eventEntryType;
+            if (!Enum.TryParse(category, out eventEntryType))
+            {
+                base.WriteLine(message, category);
+                return;
+            }
             m_eventLog.WriteEntry(message, eventEntryType);
         }
     }

@@ -15,11 +15,12 @@ namespace DomainModel.Core.Common.Settings {
 
         static SettingsManager() {
             // Rename the old single settings file to the default profile's file before anything is
-            // loaded, so the default profile picks up the existing values.
+            // loaded, so the default profile picks up the existing values. An existing default
+            // profile file is kept and the old file left in place.
             string oldSettingsPath = string.Format("{0}settings.xml", FileAndPathFunctions.GetExecutingPath());
             string newSettingsPath = string.Format("{0}default.xml", FileAndPathFunctions.GetExecutingPath());
 
-            if (File.Exists(oldSettingsPath)) {
+            if (File.Exists(oldSettingsPath) && !File.Exists(newSettingsPath)) {
                 File.Move(oldSettingsPath, newSettingsPath);
             }
 

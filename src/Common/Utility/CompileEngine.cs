@@ -125,6 +125,9 @@ namespace DomainModel.Core.Common.Utility
             //Compile the source code
             Assembly assembly = CreateAssembly(realSourceCode);
             object obj = GetNewInstance(assembly, typeName, parameters);
+
+            //Display message, if any
+            DisplayErrorMsg();
             return obj;
         }
 
@@ -171,7 +174,7 @@ namespace DomainModel.Core.Common.Utility
                 {
                     try
                     {
-                        int start = realSourceCode.IndexOf("Public Class ") + "Public Class ".Length;
+                        int start = realSourceCode.IndexOf("Class ") + "Class ".Length;
                         int end = realSourceCode.IndexOf("\r\n", start);
                         string className = realSourceCode.Substring(start, end - start);
 
@@ -381,7 +384,7 @@ namespace DomainModel.Core.Common.Utility
 
                             EventLogHelper.TraceMessage(string.Format("EntryPoint:{0}", assembly.EntryPoint));
 
-                            return assembly.CreateInstance(type.FullName, true);
+                            return assembly.CreateInstance(type.FullName, true, BindingFlags.Public | BindingFlags.Instance, null, parameters, null, null);
                         }//end if
                     }
                 }
@@ -395,7 +398,7 @@ namespace DomainModel.Core.Common.Utility
                     EventLogHelper.TraceMessage(string.Format("EntryPoint:{0}", assembly.EntryPoint));
 
                     // return first type
-                    return assembly.CreateInstance(ts[0].FullName);
+                    return assembly.CreateInstance(ts[0].FullName, false, BindingFlags.Public | BindingFlags.Instance, null, parameters, null, null);
                 }
 
             }

@@ -201,9 +201,9 @@ namespace DomainModel.Core.Common.Utility
 		/// <param name="date">Date for which age needs to be determinted.</param>
 		public static int GetAgeAsOf(DateTime dob, DateTime date)
 		{
-			// This is an approximation using 365.25 days per year, so near a birthday the result
-			// can be off by one.
-			return (int)((date - dob).TotalDays/365.25);
+			// Whole years: one less when the birthday in the year of date is still to come.
+			int age = date.Year - dob.Year;
+			return date.Date < dob.Date.AddYears(age) ? age - 1 : age;
 		}
 
 		/// <summary>

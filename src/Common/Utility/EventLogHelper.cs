@@ -213,9 +213,7 @@ namespace DomainModel.Core.Common.Utility
                 return;
             }
 
-			// Trace.Write adds no newline, so consecutive messages run together in the listener
-			// output.
-			Trace.Write(String.Format("{0} - {1}", DateTime.Now, message));
+			Trace.WriteLine(String.Format("{0} - {1}", DateTime.Now, message));
 		}
 
 
