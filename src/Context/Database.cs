@@ -142,7 +142,8 @@ namespace DomainModel.Core.Context
 
 		public override int GetHashCode()
 		{
-			return CreateConnectionString().GetHashCode();
+			// Built from the compared fields only, so databases that differ only in enlisting hash alike.
+			return string.Format("{0};{1};{2};{3};{4}", ServerName, DBName, UserID, Password, UseTrusted).GetHashCode();
 		}
 
 		public static Database Parse(string connectionString)
@@ -162,7 +163,7 @@ namespace DomainModel.Core.Context
 			string[] values = connectionString.Split(';');
 			foreach (string val in values)
 			{
-				string[] nameValue = val.Split('=');
+				string[] nameValue = val.Split(new char[] { '=' }, 2);
 				// Keys are trimmed and matched case-insensitively, but values are kept untrimmed.
 				// Unknown keys and empty segments, such as after a trailing ';', are ignored.
 				switch (nameValue[0].Trim().ToUpper())

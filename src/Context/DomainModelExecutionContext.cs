@@ -303,8 +303,9 @@ namespace DomainModel.Core.Context
 				System.Security.Principal.WindowsIdentity.GetAnonymous());
 
 			// Clearing Current happens last so the earlier steps still run while this context is
-			// the current one.
-			Current = null;
+			// the current one; a context that is not the current one leaves Current alone.
+			if (Current == this)
+				Current = null;
 		}
 
 		#endregion

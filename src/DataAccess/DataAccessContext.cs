@@ -164,6 +164,30 @@ namespace DomainModel.Core.DataAccess
 		}
 
 		/// <summary>
+		/// Counts a call of the current connection type's entry point made from inside that entry
+		/// point.
+		/// </summary>
+		internal void EnterReentrantCall()
+		{
+			m_contextStack.Peek().ReentryCount++;
+		}
+
+		/// <summary>
+		/// Ends a counted call of the current connection type's entry point; false when none is
+		/// counted, so the exiting call is the entry point's first one.
+		/// </summary>
+		internal bool ExitReentrantCall()
+		{
+			if (m_contextStack.Count == 0 || m_contextStack.Peek().ReentryCount == 0)
+			{
+				return false;
+			}
+
+			m_contextStack.Peek().ReentryCount--;
+			return true;
+		}
+
+		/// <summary>
 		/// Gets the current db manager type.
 		/// </summary>
 		/// <value>The current type.</value>
@@ -319,6 +343,11 @@ namespace DomainModel.Core.DataAccess
 			/// Represents a reference to the way this context was entered.
 			/// </summary>
 			public readonly MethodInfo EntryPoint;
+
+			/// <summary>
+			/// How many calls of the entry point are running inside its first one.
+			/// </summary>
+			public int ReentryCount;
 
 			/// <summary>
 			/// Initializes a new instance of the <see cref="DbManagerContext"/> class.

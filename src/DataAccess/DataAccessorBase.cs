@@ -261,7 +261,7 @@ namespace DomainModel.Core.DataAccess
         [NoInterception]
         protected virtual void SelectAllEntities(T entity)
         {
-            this.SprocQuery.Insert(entity, this.StandardInsertParameters);
+            this.SprocQuery.SelectAll();
         }
 
         [NoInterception]
@@ -397,7 +397,17 @@ namespace DomainModel.Core.DataAccess
         public virtual EditableList<T> SelectAll(bool excludeInactive)
         {
             if (UseAdHocSelect)
-                return Query.SelectAll();
+            {
+                // The ad-hoc query reads every row, so inactive entities are left out here.
+                EditableList<T> all = Query.SelectAll();
+                if (!excludeInactive)
+                    return all;
+                EditableList<T> active = new EditableList<T>();
+                foreach (T item in all)
+                    if (!(item is IActivatable) || ((IActivatable)item).IsActive)
+                        active.Add(item, false);
+                return active;
+            }
             else
                 return SprocQuery.SelectAll(excludeInactive);
         }

@@ -61,6 +61,12 @@ namespace DomainModel.Core.DataAccess
                     // pops only when that same method exits, keeping pushes and pops paired.
                     DataAccessContext.Current.PushConnectionType(info.CallMethodInfo.MethodInfo);
                 }
+                else if (info.CallMethodInfo.MethodInfo == DataAccessContext.Current.CurrentConnectionTypeEntryPoint)
+                {
+                    // The entry point calls itself: counted, so this inner call's exit neither
+                    // pops the connection type nor clears the context.
+                    DataAccessContext.Current.EnterReentrantCall();
+                }
             }
         }
 
@@ -97,6 +103,12 @@ namespace DomainModel.Core.DataAccess
             // If the DataAccessContext is null, that means we never attached to it.
             if (DataAccessContext.Current != null)
             {
+                // An inner call of the entry point only lowers the count raised in OnBeforeCall.
+                if (info.CallMethodInfo.MethodInfo == DataAccessContext.Current.CurrentConnectionTypeEntryPoint && DataAccessContext.Current.ExitReentrantCall())
+                {
+                    return;
+                }
+
                 // If this EntryPoint method is different from the root method, and it's the same as the current Connection Type
                 // method, we need to pop the connection type since we've changed connection (databases).
                 if (info.CallMethodInfo.MethodInfo == DataAccessContext.Current.CurrentConnectionTypeEntryPoint && info.CallMethodInfo.MethodInfo != DataAccessContext.Current.RootEntryPoint)

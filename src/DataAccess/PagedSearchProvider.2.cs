@@ -278,7 +278,9 @@ namespace DomainModel.Core.DataAccess
 
         protected void AddWherePredicates(StringBuilder sql, PagedSearchSpecification spec, MapTableNameDelegate tableNameMapper)
         {
-            bool anyPredicates = sql.ToString().Contains("WHERE");
+            // AddWhereClause wrote WHERE only if a parameter gave a clause; a WHERE inside the FROM
+            // clause, as in a derived table, does not count.
+            bool anyPredicates = spec.Parameters.Any(param => param.HasValue && param.ToString() != null);
             foreach (IWherePredicateProvider provider in this.WherePredicateProviders)
             {
                 if (provider.IsApplicable(this.ParentDomainModel, spec))

@@ -148,10 +148,11 @@ namespace DomainModel.Core.DataAccess
 
                 // Check if the exception is a SqlException signifying that there is a DeadLock
                 // and we are the transaction root.
-                if (IsDeadLockException(info.Exception))
+                if (IsDeadLockException(info.Exception) && GetDeadLockInfo().DeadlockRetryCount < DEAD_LOCK_RETRY_MAX)
                 {
                     // Setting Return swallows the exception so OnFinally can re-invoke the method
-                    // instead of the caller seeing the deadlock.
+                    // instead of the caller seeing the deadlock; once the retries are used up the
+                    // caller sees it.
                     GetDeadLockInfo().NeedDeadLockRetry = true;
                     info.InterceptResult = InterceptResult.Return;
                 }
@@ -220,15 +221,17 @@ namespace DomainModel.Core.DataAccess
                 if (TransactionMgmtTrace.TraceSwitch.TraceInfo)
                 {
                     // The retry goes through reflection on the same object and arguments; its
-                    // return value is discarded.
+                    // return value is what the original call returns.
                     TransactionMgmtTrace.WriteLine("Retrying Method Call Due To Deadlock for method {0}::{1}", info.CallMethodInfo.MethodInfo.DeclaringType.Name, info.CallMethodInfo.MethodInfo.Name);
                 }
 
-                // Increment the deadlockRetryCount.
+                // Increment the deadlockRetryCount, and reset the flag so only another deadlock
+                // asks for a further retry.
                 deadLockInfo.DeadlockRetryCount++;
+                deadLockInfo.NeedDeadLockRetry = false;
 
                 // Call the method again.
-                info.CallMethodInfo.MethodInfo.Invoke(info.Object, info.ParameterValues);
+                info.ReturnValue = info.CallMethodInfo.MethodInfo.Invoke(info.Object, info.ParameterValues);
             }
         }
 

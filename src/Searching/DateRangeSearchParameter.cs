@@ -1,6 +1,7 @@
 namespace DomainModel.Core.Searching
 {
 	using System;
+	using System.Globalization;
 	using System.Text;
 
     using global::DomainModel.Core;
@@ -122,23 +123,23 @@ namespace DomainModel.Core.Searching
                         // to its day before the compare, so a row stored at 02:00 GMT can fall on
                         // the previous local day. Rows with no date still match when nulls are
                         // included.
-                        wh.AppendFormat("({0} IS NULL OR dbo.ufn_GetDay(dbo.ufn_GMTToLocal({0}, '{3}')) >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy"), (m_isFromDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
+                        wh.AppendFormat("({0} IS NULL OR dbo.ufn_GetDay(dbo.ufn_GMTToLocal({0}, '{3}')) >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), (m_isFromDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
                     }
                     else
                     {
                         // A date-only column is compared directly, with no time-zone conversion.
-                        wh.AppendFormat("({0} IS NULL OR {0} >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy"), (m_isFromDateInclusive ? "=" : ""));
+                        wh.AppendFormat("({0} IS NULL OR {0} >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), (m_isFromDateInclusive ? "=" : ""));
                     }
                 }
                 else
                 {
                     if (!m_isDateOnly)
                     {
-                        wh.AppendFormat("(dbo.ufn_GetDay(dbo.ufn_GMTToLocal({0}, '{3}')) >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy"), (m_isFromDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
+                        wh.AppendFormat("(dbo.ufn_GetDay(dbo.ufn_GMTToLocal({0}, '{3}')) >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), (m_isFromDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
                     }
                     else
                     {
-                        wh.AppendFormat("({0} >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy"), (m_isFromDateInclusive ? "=" : ""));
+                        wh.AppendFormat("({0} >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), (m_isFromDateInclusive ? "=" : ""));
                     }
                 }
             }
@@ -154,22 +155,22 @@ namespace DomainModel.Core.Searching
                     {
                         // The to-bound mirrors the from-bound; with an exclusive bound, a to-date
                         // of 3/5 stops at 3/4.
-                        wh.AppendFormat("({0} IS NULL OR dbo.ufn_GetDay(dbo.ufn_GMTToLocal({0}, '{3}')) <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy"), (m_isToDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
+                        wh.AppendFormat("({0} IS NULL OR dbo.ufn_GetDay(dbo.ufn_GMTToLocal({0}, '{3}')) <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), (m_isToDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
                     }
                     else
                     {
-                        wh.AppendFormat("({0} IS NULL OR {0} <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy"), (m_isToDateInclusive ? "=" : ""));
+                        wh.AppendFormat("({0} IS NULL OR {0} <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), (m_isToDateInclusive ? "=" : ""));
                     }
                 }
                 else
                 {
                     if (!m_isDateOnly)
                     {
-                        wh.AppendFormat("(dbo.ufn_GetDay(dbo.ufn_GMTToLocal({0}, '{3}')) <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy"), (m_isToDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
+                        wh.AppendFormat("(dbo.ufn_GetDay(dbo.ufn_GMTToLocal({0}, '{3}')) <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), (m_isToDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
                     }
                     else
                     {
-                        wh.AppendFormat("({0} <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy"), (m_isToDateInclusive ? "=" : ""));
+                        wh.AppendFormat("({0} <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), (m_isToDateInclusive ? "=" : ""));
                     }
                 }
             }

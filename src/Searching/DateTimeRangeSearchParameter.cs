@@ -1,6 +1,7 @@
 namespace DomainModel.Core.Searching
 {
 	using System;
+	using System.Globalization;
 	using System.Text;
 
     using global::DomainModel.Core;
@@ -121,23 +122,23 @@ namespace DomainModel.Core.Searching
                     {
                         // The value is written on a 12-hour clock with AM or PM, so 14:05:00 on
                         // 3/5 becomes "03/05/yyyy 02:05:00 PM".
-                        wh.AppendFormat("({0} IS NULL OR {0} >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt"), (m_isFromDateInclusive ? "=" : ""));
+                        wh.AppendFormat("({0} IS NULL OR {0} >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture), (m_isFromDateInclusive ? "=" : ""));
                     }
                     else
                     {
                         // Rows with no date still match when nulls are included.
-                        wh.AppendFormat("({0} IS NULL OR dbo.ufn_GMTToLocal({0}, '{3}') >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt"), (m_isFromDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
+                        wh.AppendFormat("({0} IS NULL OR dbo.ufn_GMTToLocal({0}, '{3}') >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture), (m_isFromDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
                     }
                 }
                 else
                 {
                     if (m_usesUTCParameterValue)
                     {
-                        wh.AppendFormat("({0} >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt"), (m_isFromDateInclusive ? "=" : ""));
+                        wh.AppendFormat("({0} >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture), (m_isFromDateInclusive ? "=" : ""));
                     }
                     else
                     {
-                        wh.AppendFormat("(dbo.ufn_GMTToLocal({0}, '{3}') >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt"), (m_isFromDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
+                        wh.AppendFormat("(dbo.ufn_GMTToLocal({0}, '{3}') >{2} '{1}') ", DBFieldName, m_fromDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture), (m_isFromDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
                     }
                 }
             }
@@ -151,24 +152,24 @@ namespace DomainModel.Core.Searching
                 {
                     if (m_usesUTCParameterValue)
                     {
-                        wh.AppendFormat("({0} IS NULL OR {0} <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt"), (m_isToDateInclusive ? "=" : ""));
+                        wh.AppendFormat("({0} IS NULL OR {0} <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture), (m_isToDateInclusive ? "=" : ""));
                     }
                     else
                     {
                         // The to-bound mirrors the from-bound with the less-than side of the
                         // compare.
-                        wh.AppendFormat("({0} IS NULL OR dbo.ufn_GMTToLocal({0}, '{3}') <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt"), (m_isToDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
+                        wh.AppendFormat("({0} IS NULL OR dbo.ufn_GMTToLocal({0}, '{3}') <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture), (m_isToDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
                     }
                 }
                 else
                 {
                     if (m_usesUTCParameterValue)
                     {
-                        wh.AppendFormat("({0} <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt"), (m_isToDateInclusive ? "=" : ""));
+                        wh.AppendFormat("({0} <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture), (m_isToDateInclusive ? "=" : ""));
                     }
                     else
                     {
-                        wh.AppendFormat("(dbo.ufn_GMTToLocal({0}, '{3}') <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt"), (m_isToDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
+                        wh.AppendFormat("(dbo.ufn_GMTToLocal({0}, '{3}') <{2} '{1}') ", DBFieldName, m_toDate.Value.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture), (m_isToDateInclusive ? "=" : ""), DomainModelExecutionContext.Current.CurrentTimeZone.Code);
                     }
                 }
             }

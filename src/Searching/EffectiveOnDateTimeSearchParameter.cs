@@ -1,6 +1,7 @@
 namespace DomainModel.Core.Searching
 {
 	using System;
+	using System.Globalization;
 
     using global::DomainModel.Core;
     using global::DomainModel.Core.Context;
@@ -34,7 +35,7 @@ namespace DomainModel.Core.Searching
             if (m_considerTime)
                 wValue = base.GetWhereValue();
             else
-                wValue = ((DateTime)Value).Date.ToString("MM/dd/yyyy");
+                wValue = ((DateTime)Value).Date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
 
             // A local value is turned into GMT in SQL for the current zone, so it can be compared
             // to the stored columns.

@@ -44,5 +44,6 @@ namespace BLToolkit.Aspects
         public Exception Exception { get; set; }
         public InterceptType InterceptType { get; set; }
         public InterceptResult InterceptResult { get; set; }
+        public object ReturnValue { get; set; }
     }
 }

@@ -193,11 +193,13 @@ namespace BLToolkit.Reflection
                     Call(info, InterceptType.OnCatch);
                     if (info.InterceptResult != InterceptResult.Return)
                         throw;
-                    invocation.ReturnValue = GetDefaultValue(invocation.Method.ReturnType);
+                    info.ReturnValue = GetDefaultValue(invocation.Method.ReturnType);
                 }
                 finally
                 {
                     Call(info, InterceptType.OnFinally);
+                    if (info.InterceptResult == InterceptResult.Return)
+                        invocation.ReturnValue = info.ReturnValue;
                 }
             }
 
