@@ -78,8 +78,13 @@ namespace DomainModel.Core
             get
             {
                 IManager retVal = null;
-                if ( !m_managers.TryGetValue(type, out retVal ) )
-                    retVal = this.CreateManagerFromBizEntityType( type );
+                // Looked up and added under one lock, so two threads asking for a new type
+                // create and add its entry once.
+                lock ( this )
+                {
+                    if ( !m_managers.TryGetValue(type, out retVal ) )
+                        retVal = this.CreateManagerFromBizEntityType( type );
+                }
                 return retVal;
             }
         }
@@ -205,12 +210,14 @@ namespace DomainModel.Core
                 DomainModelTrace.WriteLine( "Disposing DomainModel Instance (Type = {0}), ID={1}", this.GetType().Name, this.ID);
             // The previous model is restored before the managers are disposed.
             this.RestoreOriginal();
-            // The empty using block only disposes each manager cached by entity type.
-            foreach ( IManager m in m_managers.Values )
+            // The empty using block only disposes each manager once, including one asked for
+            // by manager type alone.
+            foreach ( IManager m in m_managerTypeMap.Values )
                 using (m)
                 {
                 }
             m_managers.Clear();
+            m_managerTypeMap.Clear();
         }
 
         public Key ID

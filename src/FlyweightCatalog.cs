@@ -37,10 +37,9 @@ namespace DomainModel.Core
 		{
 			get
 			{
-				// Do an unsynchronized lookup
+				// Look up under the lock, so a read never overlaps a write made in another thread
 				CatalogItemT returnValue;
-				// This read runs outside the lock, so it can overlap a write made under the lock
-				// in another thread.
+				lock (m_Catalog)
 				if (!m_Catalog.TryGetValue(catalogCode, out returnValue))
 				{
 					// Acquire exclusive access

@@ -74,9 +74,9 @@ namespace DomainModel.Core
 				if (m_AvailableTypes != null)
 					return;
 
-				// Assigned before filling, so another thread seeing it non-null outside the lock
-				// may read a partly built map.
-				m_AvailableTypes = new Dictionary<string, Type>();
+				// Filled first and assigned only when complete, so no thread sees a partly built
+				// map, and a failed scan leaves it null to be built again.
+				Dictionary<string, Type> availableTypes = new Dictionary<string, Type>();
 
 				// Find all types in the domain
 				foreach (System.Reflection.Assembly assem in System.AppDomain.CurrentDomain.GetAssemblies())
@@ -99,9 +99,10 @@ namespace DomainModel.Core
 										string key = attribute.CatalogKey;
 										// Add throws on a duplicate key, so two classes declaring
 										// the same key make the whole scan fail.
-										m_AvailableTypes.Add(key, type);
+										availableTypes.Add(key, type);
 									}
 							}
+				m_AvailableTypes = availableTypes;
 			}
 		}
 

@@ -48,8 +48,9 @@ namespace DomainModel.Core
 		{
 			m_id = new Key(Guid.NewGuid());
 			m_model = dm;
-			// A supplied model is marked as owned and is disposed along with this service model.
-			m_disposeModel = dm != null;
+			// A supplied model is shared and left to its owner; only a default model created here
+			// is disposed along with this service model.
+			m_disposeModel = dm == null;
 		}
 
 		/// <summary>

@@ -22,7 +22,7 @@ namespace DomainModel.Core.Exceptions
       /// <summary>
       /// Takes the message as given; the fields are stored but not put into it.
       /// </summary>
-      public InvalidDataCombinationException(string message, params string[] invalidDataFields)
+      public InvalidDataCombinationException(string message, string[] invalidDataFields)
          : base(message) { InvalidDataFields = invalidDataFields; }
 
       private InvalidDataCombinationException(SerializationInfo info, StreamingContext ctx)

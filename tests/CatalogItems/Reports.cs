@@ -34,4 +34,15 @@ namespace CatalogItems
     public sealed class Red : IColorItem { }
 
     public sealed class ColorCatalog : LazyAttributeCatalog<ColorCatalog, ReportKeyAttribute, IColorItem> { }
+
+    /// <summary>Two items with one key, which no lookup may pass over.</summary>
+    public interface ISizeItem { }
+
+    [ReportKey("big")]
+    public sealed class Big : ISizeItem { }
+
+    [ReportKey("big")]
+    public sealed class Large : ISizeItem { }
+
+    public sealed class SizeCatalog : LazyAttributeCatalog<SizeCatalog, ReportKeyAttribute, ISizeItem> { }
 }
