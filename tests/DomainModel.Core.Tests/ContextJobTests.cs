@@ -78,6 +78,7 @@ namespace DomainModel.Core.Tests
             Assert.False(new Database("server", "store", "user", "").IsValid);
             Assert.False(Database.Parse(null).IsValid);
             Assert.NotEqual(db, new Database("server", "other", "user", "secret"));
+            Assert.Equal(new Database("server", "store", "user", "secret").GetHashCode(), db.GetHashCode());
         }
 
         [Fact]
@@ -115,7 +116,24 @@ namespace DomainModel.Core.Tests
             Assert.Equal("none", settings.LoadString("Window", "Back", "none"));
             SettingsManager.SetProfile("default");
             Assert.Equal("255:255:0:0", settings.LoadString("Window", "Back", "none"));
+
+            // An old settings file beside the default profile's file is left in place at start.
+            string old = FileAndPathFunctions.GetExecutingPath() + "settings.xml";
+            File.WriteAllText(old, "<settings />");
+            AppDomain domain = AppDomain.CreateDomain("settings", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(LoadInCurrentProfile);
+                Assert.True(File.Exists(old));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(old);
+            }
         }
+
+        private static void LoadInCurrentProfile() { SettingsManager.Current.LoadString("Window", "Back", "none"); }
 
         [Fact]
         public void FlyweightCatalogPreloadsAndCreatesEachItemOnce()
@@ -143,6 +161,8 @@ namespace DomainModel.Core.Tests
             Assert.IsType<PlainReport>(catalog["plain"]);
             Assert.Throws<InvalidDataException>(() => catalog["weekly"]);
             Assert.IsType<Red>(Singleton<ColorCatalog>.Instance["red"]);
+            Assert.Throws<ArgumentException>(() => Singleton<SizeCatalog>.Instance["big"]);
+            Assert.Throws<ArgumentException>(() => Singleton<SizeCatalog>.Instance["big"]);
             var failed = Assert.Throws<TypeInitializationException>(() => Singleton<NoDefaultConstructor>.Instance);
             Assert.IsType<BusinessLogicException>(failed.InnerException);
         }
@@ -168,6 +188,7 @@ namespace DomainModel.Core.Tests
             Assert.Equal("Required field Name has not been specified.", new RequiredDataMissingException("Name").Message);
             Assert.Equal("The combination of data in fields From,To is not valid.", new InvalidDataCombinationException(new[] { "From", "To" }).Message);
             Assert.Equal("The combination of data in fields <Unspecified> is not valid.", new InvalidDataCombinationException((string[])null).Message);
+            Assert.Equal(new[] { "From", "To" }, new InvalidDataCombinationException("From", "To").InvalidDataFields);
             var denied = new AuthorizationException("Billing");
             Assert.Equal("Access to Billing Permission is denied", denied.Message);
             Assert.Equal(AuthorizationException.UNAUTHORIZED_ERROR_CODE, denied.Code);

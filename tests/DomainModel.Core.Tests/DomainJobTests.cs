@@ -38,6 +38,18 @@ namespace DomainModel.Core.Tests
         }
 
         [Fact]
+        public void ModelDisposesEachManagerOnceAndAServiceModelLeavesASharedModelAlone()
+        {
+            var shared = new ExampleDomainModel();
+            new SharedServiceModel(shared).Dispose();
+            Assert.Same(shared, Core.DomainModel.Current);
+
+            var counting = shared.GetManager<CountingManager>();
+            shared.Dispose();
+            Assert.Equal(1, counting.Disposed);
+        }
+
+        [Fact]
         public void SaveInsertsANewEntityUpdatesAChangeAndSkipsACleanOne()
         {
             Customer customer = Customer.Create(Model, "Alice");
@@ -98,6 +110,7 @@ namespace DomainModel.Core.Tests
             Assert.Equal(2, procedures.SelectAll(false).Count);
             Assert.Equal("Carol", adHoc.SelectByKey(id).Name);
             Assert.Equal(2, adHoc.SelectAll().Count);
+            Assert.Equal(new[] { "Carol" }, adHoc.SelectAll(true).Select(c => c.Name));
             Assert.Null(adHoc.SelectByKey(new Key(-1)));
         }
 
@@ -124,6 +137,10 @@ namespace DomainModel.Core.Tests
             Assert.Same(seen[0], seen[3]);
             Assert.Null(DataAccessContext.Current);
             Assert.IsType<Guid>(Services.ID.Value);
+
+            var recursive = probe.Recurse(true);
+            Assert.NotSame(recursive[0], recursive[1]);
+            Assert.Null(DataAccessContext.Current);
         }
 
         [Fact]
@@ -164,6 +181,37 @@ namespace DomainModel.Core.Tests
 
             [DatabaseTarget(ConnectionType.Account)]
             public virtual object OnAccountDatabase() { return DataAccessContext.Current.DbManager; }
+
+            /// <summary>Calls itself once, then reads the DbManager here and in a method that also calls itself.</summary>
+            public virtual List<object> Recurse(bool again)
+            {
+                if (again) Recurse(false);
+                return new List<object> { DataAccessContext.Current.DbManager, OnAccountDatabaseRecursing(true) };
+            }
+
+            [DatabaseTarget(ConnectionType.Account)]
+            public virtual object OnAccountDatabaseRecursing(bool again)
+            {
+                if (again) OnAccountDatabaseRecursing(false);
+                return DataAccessContext.Current.DbManager;
+            }
+        }
+
+        public class SharedServiceModel : ServiceModel
+        {
+            public SharedServiceModel(Core.DomainModel model) : base(model) { }
+
+            protected override Core.DomainModel CreateDefaultModel() { return null; }
+        }
+
+        /// <summary>Counts how often the model disposes it.</summary>
+        public class CountingManager : CustomerManager, IDisposable
+        {
+            public int Disposed;
+
+            protected CountingManager(InitContext ctx) : base(ctx) { }
+
+            void IDisposable.Dispose() { Disposed++; }
         }
     }
 

@@ -86,6 +86,7 @@ namespace DomainModel.Core.Tests
             protected override IEnumerable<IFrom> CreateRequiredJoins()
             {
                 yield return new StaticCommonTableExpression("SELECT ID AS DoubledID FROM Customer WHERE Name LIKE '%nn%'", "Doubled", JoinType.Inner, "Doubled.DoubledID = Customer.ID");
+                yield return new FromDerivedTable("SELECT ID AS NamedID FROM Customer WHERE Name <> ''", "Named", JoinType.Inner, "Named.NamedID = Customer.ID");
             }
         }
 

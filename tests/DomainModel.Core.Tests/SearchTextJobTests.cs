@@ -1,8 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Threading;
 using System.Xml;
 using DomainModel.Core.Common;
 using DomainModel.Core.Context;
@@ -91,22 +93,32 @@ namespace DomainModel.Core.Tests
         [Fact]
         public void DateAndSubTypeParametersWriteTheirRanges()
         {
-            using (new ExampleExecutionContext(new TimeZoneInformation("EST", TimeZoneInfo.Utc)))
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            // Dates are written the same way whatever the culture of the server thread.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
             {
-                var range = new DateRangeSearchParameter("d", new DBField("Visit", "On"), new DateTime(2024, 1, 2), new DateTime(2024, 2, 3), false, true) { IsToDateInclusive = false };
-                var local = new DateRangeSearchParameter("d", new DBField("Visit", "On"), new DateTime(2024, 1, 2));
-                var times = new DateTimeRangeSearchParameter("t", new DBField("Visit", "At"), true, true) { FromDateTime = new DateTime(2024, 1, 2, 13, 0, 0) };
-                var effective = new EffectiveOnDateTimeSearchParameter("e", new DBField("Plan", "Starts"), new DBField("Plan", "Ends"), false, true) { Value = new DateTime(2024, 1, 2, 9, 0, 0) };
-                var kind = new KindParameter("kind", new DBField("Customer", "Kind")) { Value = typeof(SpecialCustomer) };
+                using (new ExampleExecutionContext(new TimeZoneInformation("EST", TimeZoneInfo.Utc)))
+                {
+                    var range = new DateRangeSearchParameter("d", new DBField("Visit", "On"), new DateTime(2024, 1, 2), new DateTime(2024, 2, 3), false, true) { IsToDateInclusive = false };
+                    var local = new DateRangeSearchParameter("d", new DBField("Visit", "On"), new DateTime(2024, 1, 2));
+                    var times = new DateTimeRangeSearchParameter("t", new DBField("Visit", "At"), true, true) { FromDateTime = new DateTime(2024, 1, 2, 13, 0, 0) };
+                    var effective = new EffectiveOnDateTimeSearchParameter("e", new DBField("Plan", "Starts"), new DBField("Plan", "Ends"), false, true) { Value = new DateTime(2024, 1, 2, 9, 0, 0) };
+                    var kind = new KindParameter("kind", new DBField("Customer", "Kind")) { Value = typeof(SpecialCustomer) };
 
-                Assert.Equal("(Visit.On >= '01/02/2024')  AND (Visit.On < '02/03/2024') ", range.ToString());
-                Assert.Equal("(Visit.On IS NULL OR dbo.ufn_GetDay(dbo.ufn_GMTToLocal(Visit.On, 'EST')) >= '01/02/2024') ", local.ToString());
-                Assert.Equal("(Visit.At IS NULL OR Visit.At >= '01/02/2024 01:00:00 PM') ", times.ToString());
-                Assert.Equal("(Plan.Starts IS NULL OR Plan.Starts <= dbo.ufn_LocalToGMT('01/02/2024', 'EST')) AND (Plan.Ends IS NULL OR Plan.Ends >= dbo.ufn_LocalToGMT('01/02/2024', 'EST'))", effective.ToString());
-                Assert.Equal("Customer.Kind = 7", kind.ToString());
-                Assert.Throws<InvalidOperationException>(() => kind.Value = typeof(string));
-                range.Clear();
-                Assert.False(range.HasValue);
+                    Assert.Equal("(Visit.On >= '01/02/2024')  AND (Visit.On < '02/03/2024') ", range.ToString());
+                    Assert.Equal("(Visit.On IS NULL OR dbo.ufn_GetDay(dbo.ufn_GMTToLocal(Visit.On, 'EST')) >= '01/02/2024') ", local.ToString());
+                    Assert.Equal("(Visit.At IS NULL OR Visit.At >= '01/02/2024 01:00:00 PM') ", times.ToString());
+                    Assert.Equal("(Plan.Starts IS NULL OR Plan.Starts <= dbo.ufn_LocalToGMT('01/02/2024', 'EST')) AND (Plan.Ends IS NULL OR Plan.Ends >= dbo.ufn_LocalToGMT('01/02/2024', 'EST'))", effective.ToString());
+                    Assert.Equal("Customer.Kind = 7", kind.ToString());
+                    Assert.Throws<InvalidOperationException>(() => kind.Value = typeof(string));
+                    range.Clear();
+                    Assert.False(range.HasValue);
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
 

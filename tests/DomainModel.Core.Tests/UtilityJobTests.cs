@@ -90,6 +90,7 @@ namespace DomainModel.Core.Tests
             listener.WriteLine("plain line");
             listener.WriteLine("Save failed. Error was: disk full");
             listener.WriteLine("careful", "Warning");
+            listener.WriteLine("saved", "Billing");
             Trace.Listeners.Add(listener);
             try { DomainModelTrace.WriteLine("{0} {1}", "one"); }
             finally { Trace.Listeners.Remove(listener); }
@@ -98,6 +99,7 @@ namespace DomainModel.Core.Tests
             Assert.Equal(EventLogEntryType.Information, entries.Single(e => e.Message.StartsWith("plain line")).EntryType);
             Assert.Equal(EventLogEntryType.Error, entries.Single(e => e.Message.Contains("disk full")).EntryType);
             Assert.Equal(EventLogEntryType.Warning, entries.Single(e => e.Message == "careful").EntryType);
+            Assert.Equal(EventLogEntryType.Information, entries.Single(e => e.Message.StartsWith("Billing: saved")).EntryType);
             Assert.Equal(EventLogEntryType.Error, entries.Single(e => e.Message.StartsWith("Trace failed.")).EntryType);
         }
 
@@ -140,6 +142,7 @@ namespace DomainModel.Core.Tests
             Assert.Equal("unknown", DateFunctions.ToDateString(null, "unknown"));
             Assert.Equal(new DateTime(2024, 3, 7, 14, 5, 0), DateFunctions.ToMinutePrecision(afternoon));
             Assert.Equal(40, DateFunctions.GetAgeAsOf(new DateTime(1984, 3, 1), afternoon));
+            Assert.Equal(1, DateFunctions.GetAgeAsOf(new DateTime(2022, 3, 7), new DateTime(2023, 3, 7)));
         }
 
         [Fact]
@@ -226,6 +229,8 @@ namespace DomainModel.Core.Tests
 public class Greeter
 {
     public string Prefix = ""Hello "";
+    public Greeter() { }
+    public Greeter(string prefix) { Prefix = prefix; }
     public static void Main() { System.AppDomain.CurrentDomain.SetData(""compiled.main"", ""ran""); }
     public void Greet(string name) { System.AppDomain.CurrentDomain.SetData(""compiled.greet"", Prefix + name); }
 }";
@@ -236,6 +241,8 @@ public class Greeter
             Assert.Equal("ran", AppDomain.CurrentDomain.GetData("compiled.main"));
             Assert.Equal("Hello Ann", AppDomain.CurrentDomain.GetData("compiled.greet"));
             Assert.Equal("Hello ", greeter.GetType().GetField("Prefix").GetValue(greeter));
+            object hi = new CompileEngine(code).GetInstance("Greeter", "Hi ");
+            Assert.Equal("Hi ", hi.GetType().GetField("Prefix").GetValue(hi));
         }
 
         [Fact]
