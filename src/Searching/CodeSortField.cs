@@ -1,48 +1,35 @@
-using DomainModel.Core.Common;
-
 namespace DomainModel.Core.Searching
 {
 	/// <summary>
 	/// Summary description for CodeSortField.
 	/// </summary>
-	public sealed class CodeSortField<T> : SortField
-		where T : struct
+	public sealed class CodeSortField : SortField
 	{
-		public CodeSortField()
-			: this(true)
-		{
-			// no additional code required
-		}
-		
+		private string m_codeType;
+
+		public CodeSortField(string codeType)
+			: this(codeType, true) { }
+
 		/// <summary>
-		/// The table is "CodeEntry_" plus the lookup equivalent of T, while SortTableName returns
-		/// the bare lookup equivalent.
+		/// For example, codeType "Status" sorts table CodeEntry_Status on CodeEntry_Description.
 		/// </summary>
-		public CodeSortField(bool isAsc)
-			: base(GetTableName(), GetFieldName(), isAsc, false)
+		public CodeSortField(string codeType, bool isAsc)
+			: base("CodeEntry_" + codeType, GetFieldName(), isAsc, false)
 		{
-			// no additional code required
+			m_codeType = codeType;
 		}
 
-		public CodeSortField(string tableName, bool isAsc)
-			: base(tableName, GetFieldName(), string.Empty, isAsc, false)
+		/// <summary>
+		/// The bare code type, without the CodeEntry_ prefix given to the base.
+		/// </summary>
+		public override string SortTableName
 		{
-			// no additional code required
+			get { return m_codeType; }
 		}
 
-        public override string SortTableName
-        {
-            get { return LookupTableEquivalentAttribute.GetLookupEquivalent(typeof(T)); }
-        }
-
-        private static string GetFieldName()
-        {
-            return "CodeEntry_Description";
-        }
-
-		private static string GetTableName()
+		private static string GetFieldName()
 		{
-			return "CodeEntry_" + LookupTableEquivalentAttribute.GetLookupEquivalent(typeof(T));
+			return "CodeEntry_Description";
 		}
 	}
 }
