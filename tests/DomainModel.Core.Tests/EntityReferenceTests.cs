@@ -12,8 +12,8 @@ using Xunit;
 
 namespace DomainModel.Core.Tests
 {
-    /// <summary>Jobs 4, 5 and 28: entity references, lazy lists and member mappers.</summary>
-    public class ReferenceJobTests : DatabaseTest
+    /// <summary>Entity references, lazy lists and member mappers.</summary>
+    public class EntityReferenceTests : DatabaseTest
     {
         private Customer Stored(string name)
         {

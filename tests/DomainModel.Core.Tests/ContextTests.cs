@@ -14,8 +14,8 @@ using InvalidDataException = DomainModel.Core.Exceptions.InvalidDataException;
 
 namespace DomainModel.Core.Tests
 {
-    /// <summary>Jobs 12 to 17: execution context, databases, settings, catalogs, warnings and exceptions.</summary>
-    public class ContextJobTests
+    /// <summary>Execution context, databases, settings, catalogs, warnings and exceptions.</summary>
+    public class ContextTests
     {
         private static readonly TimeZoneInfo PlusFive = TimeZoneInfo.CreateCustomTimeZone("plus5", TimeSpan.FromHours(5), "plus5", "plus5");
 

@@ -17,12 +17,12 @@ using Xunit;
 
 namespace DomainModel.Core.Tests
 {
-    /// <summary>Jobs 19 to 27 and 30: diagnostics and the utility classes.</summary>
-    public class UtilityJobTests : IDisposable
+    /// <summary>Diagnostics and the utility classes.</summary>
+    public class UtilityTests : IDisposable
     {
         private readonly string m_folder = Path.Combine(Path.GetTempPath(), "dm-tests-" + Guid.NewGuid().ToString("N"));
 
-        public UtilityJobTests() { Directory.CreateDirectory(m_folder); }
+        public UtilityTests() { Directory.CreateDirectory(m_folder); }
 
         public void Dispose() { Directory.Delete(m_folder, true); }
 

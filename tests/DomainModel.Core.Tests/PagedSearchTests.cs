@@ -12,10 +12,10 @@ using Xunit;
 
 namespace DomainModel.Core.Tests
 {
-    /// <summary>Jobs 10 and 29: paged search on sp_Customer_Search and lightweight search entities.</summary>
-    public class PagedSearchJobTests : DatabaseTest
+    /// <summary>Paged search on sp_Customer_Search and lightweight search entities.</summary>
+    public class PagedSearchTests : DatabaseTest
     {
-        public PagedSearchJobTests()
+        public PagedSearchTests()
         {
             Sql("INSERT INTO Customer (Name, IsActive) VALUES ('Anna', 1), ('Hannah', 1), ('Bob', 1), ('Joanna', 0), ('Nan', 1)");
         }

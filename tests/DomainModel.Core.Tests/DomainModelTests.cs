@@ -14,8 +14,8 @@ using Xunit;
 
 namespace DomainModel.Core.Tests
 {
-    /// <summary>Jobs 1, 2, 3, 6 and 7: models, saving, loading, services and accessor extras.</summary>
-    public class DomainJobTests : DatabaseTest
+    /// <summary>Models, saving, loading, services and accessor extras.</summary>
+    public class DomainModelTests : DatabaseTest
     {
         [Fact]
         public void NestedModelsRestoreCurrentShareOneManagerPerTypeAndReachWorkerThreads()

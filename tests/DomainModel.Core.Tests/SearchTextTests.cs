@@ -17,8 +17,8 @@ using Xunit;
 
 namespace DomainModel.Core.Tests
 {
-    /// <summary>Jobs 8, 9, 11 and 18: search parameter and sort text, result DTOs, serialization contexts.</summary>
-    public class SearchTextJobTests
+    /// <summary>Search parameter and sort text, result DTOs, serialization contexts.</summary>
+    public class SearchTextTests
     {
         private static readonly DBField NameField = new DBField("Customer", "Name");
 
@@ -51,7 +51,7 @@ namespace DomainModel.Core.Tests
         {
             var age = new ScalarSearchParameter<int>("age", Operator.GreaterThanOrEqual, new DBField("Customer", "Age")) { Value = 18 };
             var born = new ScalarSearchParameter<DateTime>("born", Operator.LessThan, new DBField("Customer", "Born")) { Value = new DateTime(2024, 1, 2, 15, 4, 5) };
-            var hue = new ScalarSearchParameter<ReferenceJobTests.Hue>("hue", Operator.Equal, new DBField("Customer", "Hue")) { Value = ReferenceJobTests.Hue.Dark };
+            var hue = new ScalarSearchParameter<EntityReferenceTests.Hue>("hue", Operator.Equal, new DBField("Customer", "Hue")) { Value = EntityReferenceTests.Hue.Dark };
             var codes = new MultiValueSearchParameter<string>("codes", Operator.In, new DBField("Customer", "Code"));
             codes.Values.Add("a'b");
             codes.Values.Add("c");
@@ -140,7 +140,7 @@ namespace DomainModel.Core.Tests
         {
             var code = new CodeSortField("State");
             var typed = new CodeSortField<Region>(false);
-            var byEnum = new EnumSortField<ReferenceJobTests.Hue>(new DBField("Customer", "Hue"), "HueText");
+            var byEnum = new EnumSortField<EntityReferenceTests.Hue>(new DBField("Customer", "Hue"), "HueText");
             var byObject = new SizeSortField(new DBField("Customer", "Size"), "SizeText");
 
             Assert.Equal("CodeEntry_Description ASC", code.Sort);
