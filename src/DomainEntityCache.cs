@@ -111,8 +111,7 @@ namespace DomainModel.Core
         /// </summary>
         public void Add(T entity)
         {
-            // Entities must implement ICacheable; any other entity makes this cast throw.
-            ICacheable cacheableEntity = (ICacheable)entity;
+            ICacheable cacheableEntity = entity;
 
             // A duplicate key only refreshes the access time; the stored entity is not replaced by
             // the new instance.
@@ -164,7 +163,7 @@ namespace DomainModel.Core
         /// </summary>
         public void Remove(T entity)
         {
-            ICacheable cacheableEntity = (ICacheable)entity;
+            ICacheable cacheableEntity = entity;
             this.Remove(cacheableEntity.CacheKey);
         }
 

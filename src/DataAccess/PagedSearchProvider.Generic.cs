@@ -43,8 +43,6 @@ namespace DomainModel.Core.DataAccess
             spec.Validate();
             #endregion
 
-            PagedSearchResult searchResult = null;
-
             DbManager db = DataAccessContext.Current.DbManager;
 
             List<MapResultSet> sets = CreateMapResultSets();
@@ -93,9 +91,7 @@ namespace DomainModel.Core.DataAccess
                 searchResults.RemoveAt(searchResults.Count - 1);
             }
 
-            searchResult = CreateSearchResult(searchResults, spec, morePages, totalRows, totalPages);
-
-            return searchResult;
+            return CreateSearchResult(searchResults, spec, morePages, totalRows, totalPages);
         }
 
         protected abstract PagedSearchResult CreateSearchResult(IList<T> results, PagedSearchSpecification spec, bool morePages, long? totalRows, int? totalPages);

@@ -35,7 +35,7 @@ namespace DomainModel.Core.Searching
             if (m_considerTime)
                 wValue = base.GetWhereValue();
             else
-                wValue = ((DateTime)Value).Date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
+                wValue = Value.Date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
 
             // A local value is turned into GMT in SQL for the current zone, so it can be compared
             // to the stored columns.

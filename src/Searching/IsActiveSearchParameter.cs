@@ -19,7 +19,7 @@ namespace DomainModel.Core.Searching
         {
         }
         public IsActiveSearchParameter(string name, DBField field)
-            : this(name, (string)null, field)
+            : this(name, null, field)
         {
         }
 

@@ -145,7 +145,7 @@ namespace BLToolkit.DataAccess
             MemberMapper[] members = Map.GetObjectMapper(entity.GetType());
             IDbDataParameter[] parameters = db.GetProcedureParameters(spName).Select(p =>
             {
-                var parameter = (IDbDataParameter)db.Parameter(p.ParameterName, null);
+                var parameter = db.Parameter(p.ParameterName, null);
                 parameter.Direction = p.Direction;
                 MemberMapper member = members.FirstOrDefault(m => DbManager.SameName(m.Name, p.ParameterName));
                 string key = values == null ? null : values.Keys.FirstOrDefault(k => DbManager.SameName(k, p.ParameterName));

@@ -210,11 +210,11 @@ namespace DomainModel.Core.Common.Utility
             CodeDomProvider provider = null;
             if (Language == LanguageType.CSharp)
             {
-                provider = (CodeDomProvider)new Microsoft.CSharp.CSharpCodeProvider();
+                provider = new Microsoft.CSharp.CSharpCodeProvider();
             }
             else if (Language == LanguageType.VB)
             {
-                provider = (CodeDomProvider)new Microsoft.VisualBasic.VBCodeProvider();
+                provider = new Microsoft.VisualBasic.VBCodeProvider();
             }
 
             System.CodeDom.Compiler.CompilerParameters cp = new System.CodeDom.Compiler.CompilerParameters();
@@ -262,9 +262,7 @@ namespace DomainModel.Core.Common.Utility
                 return null;
             }
 
-            Assembly assembly = cr.CompiledAssembly;
-
-            return assembly;
+            return cr.CompiledAssembly;
         }
 
         /// <summary>

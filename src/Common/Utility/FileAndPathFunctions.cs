@@ -178,9 +178,7 @@ namespace DomainModel.Core.Common.Utility
             // create relative path
             var relativeParts = new string[relativePath.Count];
             relativePath.CopyTo(relativeParts, 0);
-            string newPath = string.Join(Path.DirectorySeparatorChar.ToString(), relativeParts);
-
-            return newPath;
+            return string.Join(Path.DirectorySeparatorChar.ToString(), relativeParts);
         }
 
         public static void ZipFiles(List<string> files, string fileNameToCreate)

@@ -538,7 +538,7 @@ namespace DomainModel.Core.Common.Utility
 						this.m_primaryColor = primaryColor;
 						// Integer arithmetic darkens each channel to two thirds, truncating. For
 						// example, 0xCC (204) becomes 136, and 255 becomes 170.
-						this.m_borderColor = Color.FromArgb(255, (int)(primaryColor.R * 2 / 3), (int)(primaryColor.G * 2 / 3), (int)(primaryColor.B * 2 / 3));
+						this.m_borderColor = Color.FromArgb(255, primaryColor.R * 2 / 3, primaryColor.G * 2 / 3, primaryColor.B * 2 / 3);
 					}
 
 					#endregion

@@ -170,9 +170,7 @@ namespace DomainModel.Core.Common.Utility
 
             // Parses with the current culture and float's default styles, so "1,000" is numeric
             // under en-US; null gives false.
-            bool isNumber = float.TryParse(value, out thisNum);
-
-            return isNumber;
+            return float.TryParse(value, out thisNum);
         }
 
         public static string GetStringValueBetweenToken(string value, string s1)
